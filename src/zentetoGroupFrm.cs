@@ -6,11 +6,9 @@ using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using ILVSLib;
 using ILStandardLIB;
-using ILVSLib.ilUsersEdit;
 using DevExpress.XtraEditors.Repository;
 using ILVSLib.Datastores;
 using System.Xml.Serialization;
-using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraGrid.Columns;
 
 namespace dalvaFen
