@@ -8,7 +8,8 @@ namespace dalvaFen
 {
   /// <summary>
   /// Groups set-up: lists alcGroups of the exnUsers catalog; Add and Edit open zentetoGroupFrm,
-  /// owned by this form, which writes the change back.
+  /// owned by this form, which writes the change back. Beside the groups, the users of alcAMUsers
+  /// are checked when alcUserGroups links them to the focused group.
   /// </summary>
   public class zentetoGroupsFrm : ilFormDialog
   {
@@ -18,6 +19,10 @@ namespace dalvaFen
     private DevExpress.XtraGrid.Columns.GridColumn colDescription;
     private DevExpress.XtraEditors.SimpleButton btnAdd;
     private DevExpress.XtraEditors.SimpleButton btnEdit;
+    private DevExpress.XtraEditors.CheckedListBoxControl clbUsers;
+    private DataTable m_Users;
+    private DataTable m_UserGroups;
+    private bool m_Loading;
 
     public zentetoGroupsFrm(DatastoreSpec dsSpec)
     {
@@ -28,6 +33,13 @@ namespace dalvaFen
       Datastore = Datastores.CreateDatastore(ilLIB.WriteToken("Initial catalog",
         SQLServerDatastore.PrepareConnectionString(dsSpec), "exnUsers", ";"), ConnectionType.SqlServer);
       Groups = Datastore.CreateAndLoadDatatable("Groups", "Select * From alcGroups");
+      m_Users = Datastore.CreateAndLoadDatatable("Users", "Select UserGID, UserId, Name From alcAMUsers Order By UserId");
+      m_UserGroups = Datastore.CreateAndLoadDatatable("UserGroups", "Select * From alcUserGroups");
+      foreach (DataRow dr in m_Users.Rows)
+      {
+        clbUsers.Items.Add(string.Format("{0} ({1})", dr["UserId"], dr["Name"]));
+      }
+      // Bound last: binding focuses the first group, which checks its users.
       gcGroups.DataSource = Groups;
     }
 
@@ -68,6 +80,53 @@ namespace dalvaFen
         ShowGroupFrm(false);
     }
 
+    // ------------------------------- FindLinks -------
+    private DataRow[] FindLinks(int userNo, object groupId)
+    {
+      return m_UserGroups.Select(string.Format("UserId = '{0}' and GroupId = '{1}'",
+        m_Users.Rows[userNo]["UserGID"].ToString().Replace("'", "''"), Convert.ToString(groupId).Replace("'", "''")));
+    }
+
+    // ------------------------------- ShowGroupUsers -------
+    private void ShowGroupUsers(object sender, EventArgs e)
+    {
+      object loGroupId = xgvGroups.GetFocusedRowCellValue("Id");
+      m_Loading = true;
+      for (int lnI = 0; lnI < m_Users.Rows.Count; lnI++)
+      {
+        clbUsers.SetItemChecked(lnI, FindLinks(lnI, loGroupId).Length > 0);
+      }
+      clbUsers.Enabled = loGroupId != null;
+      m_Loading = false;
+    }
+
+    // ------------------------------- clbUsers_ItemCheck -------
+    private void clbUsers_ItemCheck(object sender, ItemCheckEventArgs e)
+    {
+      if (m_Loading)
+        return;
+      // Checking links the user to the focused group, clearing removes the link; both are written
+      // back at once, keyed on Id.
+      object loGroupId = xgvGroups.GetFocusedRowCellValue("Id");
+      if (e.NewValue == CheckState.Checked)
+      {
+        DataRow dr = m_UserGroups.NewRow();
+        dr["Id"] = Guid.NewGuid();
+        dr["UserId"] = m_Users.Rows[e.Index]["UserGID"];
+        dr["GroupId"] = loGroupId;
+        m_UserGroups.Rows.Add(dr);
+      }
+      else
+      {
+        foreach (DataRow dr in FindLinks(e.Index, loGroupId))
+        {
+          dr.Delete();
+        }
+      }
+      Datastore.UpdateDB(m_UserGroups, "alcUserGroups",
+        Datastore.GetCommands(m_UserGroups, "alcUserGroups", "Id", "", ""));
+    }
+
     private void InitializeComponent()
     {
       this.gcGroups = new DevExpress.XtraGrid.GridControl();
@@ -76,6 +135,7 @@ namespace dalvaFen
       this.colDescription = new DevExpress.XtraGrid.Columns.GridColumn();
       this.btnAdd = new DevExpress.XtraEditors.SimpleButton();
       this.btnEdit = new DevExpress.XtraEditors.SimpleButton();
+      this.clbUsers = new DevExpress.XtraEditors.CheckedListBoxControl();
       this.SuspendLayout();
       // 
       // gcGroups
@@ -83,6 +143,7 @@ namespace dalvaFen
       this.gcGroups.Columns.AddRange(new DataGridViewColumn[] { this.colCode, this.colDescription });
       this.gcGroups.Dock = System.Windows.Forms.DockStyle.Fill;
       this.gcGroups.Name = "gcGroups";
+      this.gcGroups.CurrentCellChanged += new System.EventHandler(this.ShowGroupUsers);
       // 
       // colCode
       // 
@@ -109,10 +170,21 @@ namespace dalvaFen
       this.btnEdit.Text = "Edit";
       this.btnEdit.Click += new System.EventHandler(this.btnEdit_Click);
       // 
+      // clbUsers
+      // 
+      this.clbUsers.CheckOnClick = true;
+      this.clbUsers.Dock = System.Windows.Forms.DockStyle.Right;
+      this.clbUsers.Enabled = false;
+      this.clbUsers.Name = "clbUsers";
+      this.clbUsers.Width = 200;
+      this.clbUsers.ItemCheck += new System.Windows.Forms.ItemCheckEventHandler(this.clbUsers_ItemCheck);
+      // 
       // zentetoGroupsFrm
       // 
-      this.ClientSize = new System.Drawing.Size(400, 300);
+      this.ClientSize = new System.Drawing.Size(600, 300);
+      this.Controls.Add(this.clbUsers);
       this.Controls.Add(this.gcGroups);
+      this.Controls.SetChildIndex(this.clbUsers, 0);
       this.Controls.SetChildIndex(this.gcGroups, 0);
       this.pcDialog.Controls.Add(this.btnAdd);
       this.pcDialog.Controls.Add(this.btnEdit);

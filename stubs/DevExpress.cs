@@ -17,6 +17,8 @@ namespace DevExpress.XtraEditors
 
   public class SimpleButton : Button { }
 
+  public class CheckedListBoxControl : CheckedListBox { }
+
   public class TextEdit : TextBox
   {
     public Repository.RepositoryItemTextEdit Properties { get; } = new Repository.RepositoryItemTextEdit();

@@ -2,6 +2,7 @@
 // the AD_*.txt files, and a start of the extension as in a new host process.
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using ILStandardLIB;
@@ -84,6 +85,12 @@ namespace dalvaFen.Tests
       if (loError != null)
         throw new Exception("A step failed", loError);
       Assert.Equal(steps.Length, lnStep);
+    }
+
+    // Focuses the grid row of the group code, as a click on it does.
+    public static void Focus(DataGridView grid, string code)
+    {
+      grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().Single(r => ((System.Data.DataRowView)r.DataBoundItem)["Code"].Equals(code)).Cells[0];
     }
 
     public static Tuple<Type, Action<Form>> On<T>(Action<T> step) where T : Form

@@ -73,8 +73,7 @@ namespace dalvaFen.Tests
       DatastoreSpec loSpec = null;
       Host.Answer(() => loSpec = Ext.SelectProjectDB(), Host.On<ilSelFromDT>(loSel =>
       {
-        DataGridView loGrid = loSel.Controls.OfType<DataGridView>().Single();
-        loGrid.CurrentCell = loGrid.Rows.Cast<DataGridViewRow>().Single(r => ((DataRowView)r.DataBoundItem)["Code"].Equals("p2")).Cells[0];
+        Host.Focus(loSel.Controls.OfType<DataGridView>().Single(), "p2");
         loSel.btnOk.PerformClick();
       }));
       Assert.Equal("p2", loSpec.DBName);
@@ -159,6 +158,36 @@ namespace dalvaFen.Tests
 
       Assert.Equal("p1", Query("Select Code From alcGroups").Rows.Cast<DataRow>().Single()["Code"]);
       Datastores.CreateDatastore("Data Source=" + Host.Folder + ";Initial catalog=p1", ConnectionType.SqlServer).CreateAndLoadDatatable("t", "Select * From alcDBStatus");
+    }
+
+    [Fact]
+    public void GroupFormLinksUsersToTheFocusedGroup()
+    {
+      Host.NewServer("ann");
+      Host.Start("ann;Ann");
+      File.WriteAllText(Path.Combine(Host.Folder, "AD_Users.txt"), "bob;Bob\n");
+      Ext.UpdateUsers();
+      Host.Users.ExecScript("Insert Into alcGroups (Id,Code,Description) Values ('1','p1','One'); " +
+        "Insert Into alcGroups (Id,Code,Description) Values ('2','p2','Two')");
+      Host.Answer(() => Ext.GeneralOp(null), Host.On<zentetoGroupsFrm>(loFrm =>
+      {
+        DataGridView loGrid = loFrm.Controls.OfType<DataGridView>().Single();
+        CheckedListBox loUsers = loFrm.Controls.OfType<CheckedListBox>().Single();
+        int lnBob = loUsers.Items.IndexOf("bob (Bob)");
+        Host.Focus(loGrid, "p1");
+        loUsers.SetItemChecked(lnBob, true);
+        Host.Focus(loGrid, "p2");
+        Assert.False(loUsers.GetItemChecked(lnBob));
+        loUsers.SetItemChecked(lnBob, true);
+        Host.Focus(loGrid, "p1");
+        Assert.True(loUsers.GetItemChecked(lnBob));
+        loUsers.SetItemChecked(lnBob, false);
+        loFrm.Close();
+      }));
+
+      // Only the link to p2 is left, so bob starts and gets p2 without a dialog.
+      Host.Start("bob;Bob");
+      Host.Answer(() => Assert.Equal("p2", Ext.GetDBSpec().DBName));
     }
   }
 }
