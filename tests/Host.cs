@@ -20,9 +20,14 @@ namespace dalvaFen.Tests
     // The server's folder, also the host's folder.
     public static string Folder;
 
+    public static Datastore Catalog(string name)
+    {
+      return Datastores.CreateDatastore("Data Source=" + Folder + ";Initial catalog=" + name, ConnectionType.SqlServer);
+    }
+
     public static Datastore Users
     {
-      get { return Datastores.CreateDatastore("Data Source=" + Folder + ";Initial catalog=exnUsers", ConnectionType.SqlServer); }
+      get { return Catalog("exnUsers"); }
     }
 
     public static void NewServer(string adminId)

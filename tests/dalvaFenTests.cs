@@ -13,6 +13,9 @@ namespace dalvaFen.Tests
 {
   public class dalvaFenTests
   {
+    const string TwoGroups = "Insert Into alcGroups (Id,Code,Description) Values ('1','p1','One'); " +
+      "Insert Into alcGroups (Id,Code,Description) Values ('2','p2','Two')";
+
     static DataTable Query(string sql)
     {
       return Host.Users.CreateAndLoadDatatable("t", sql);
@@ -56,7 +59,7 @@ namespace dalvaFen.Tests
       Host.Start("ann;Ann");
       Host.Answer(() => Assert.Equal("p1", Ext.GetDBSpec().DBName));
 
-      Datastores.CreateDatastore("Data Source=" + Host.Folder + ";Initial catalog=p1", ConnectionType.SqlServer).ExecScript("DROP TABLE alcDBStatus");
+      Host.Catalog("p1").ExecScript("DROP TABLE alcDBStatus");
       Host.Answer(() => Assert.Equal("", Ext.GetDBSpec().DBName));
       ilAppSettings.AppSettings.Load();
       Assert.Equal("", ilLIB.ReadToken("Initial catalog", ilAppSettings.AppSettings.ConnectionString, ";"));
@@ -68,8 +71,7 @@ namespace dalvaFen.Tests
     {
       Host.NewServer("ann");
       Host.Start("ann;Ann");
-      Host.Users.ExecScript("Insert Into alcGroups (Id,Code,Description) Values ('1','p1','One'); " +
-        "Insert Into alcGroups (Id,Code,Description) Values ('2','p2','Two')");
+      Host.Users.ExecScript(TwoGroups);
       DatastoreSpec loSpec = null;
       Host.Answer(() => loSpec = Ext.SelectProjectDB(), Host.On<ilSelFromDT>(loSel =>
       {
@@ -157,7 +159,7 @@ namespace dalvaFen.Tests
         Host.On<zentetoGroupsFrm>(loFrm => loFrm.Close()));
 
       Assert.Equal("p1", Query("Select Code From alcGroups").Rows.Cast<DataRow>().Single()["Code"]);
-      Datastores.CreateDatastore("Data Source=" + Host.Folder + ";Initial catalog=p1", ConnectionType.SqlServer).CreateAndLoadDatatable("t", "Select * From alcDBStatus");
+      Host.Catalog("p1").CreateAndLoadDatatable("t", "Select * From alcDBStatus");
     }
 
     [Fact]
@@ -167,8 +169,7 @@ namespace dalvaFen.Tests
       Host.Start("ann;Ann");
       File.WriteAllText(Path.Combine(Host.Folder, "AD_Users.txt"), "bob;Bob\n");
       Ext.UpdateUsers();
-      Host.Users.ExecScript("Insert Into alcGroups (Id,Code,Description) Values ('1','p1','One'); " +
-        "Insert Into alcGroups (Id,Code,Description) Values ('2','p2','Two')");
+      Host.Users.ExecScript(TwoGroups);
       Host.Answer(() => Ext.GeneralOp(null), Host.On<zentetoGroupsFrm>(loFrm =>
       {
         DataGridView loGrid = loFrm.Controls.OfType<DataGridView>().Single();
