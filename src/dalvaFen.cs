@@ -266,7 +266,7 @@ namespace dalvaFen
     }
 
     //------------------------------------------------------------ UsersDatastore ------------
-    static Datastore UsersDatastore
+    internal static Datastore UsersDatastore
     {
       get
       {

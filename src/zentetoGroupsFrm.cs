@@ -29,9 +29,7 @@ namespace dalvaFen
       InitializeComponent();
       AdjustStandardButtonsPositions(true, false);
       DsSpec = dsSpec;
-      // Same server as the spec, but the catalog is always exnUsers.
-      Datastore = Datastores.CreateDatastore(ilLIB.WriteToken("Initial catalog",
-        SQLServerDatastore.PrepareConnectionString(dsSpec), "exnUsers", ";"), ConnectionType.SqlServer);
+      Datastore = dalvaFen.UsersDatastore;
       Groups = Datastore.CreateAndLoadDatatable("Groups", "Select * From alcGroups");
       m_Users = Datastore.CreateAndLoadDatatable("Users", "Select UserGID, UserId, Name From alcAMUsers Order By UserId");
       m_UserGroups = Datastore.CreateAndLoadDatatable("UserGroups", "Select * From alcUserGroups");
