@@ -349,7 +349,7 @@ namespace dalvaFen
       string lcFileName = ilStandardLIB.ApplicationFolder + "\\AD_Users.txt";
       string[] lcLines = File.ReadAllLines(lcFileName);
 
-      List<AdUser> dd = new List<AdUser>();
+      List<AdUser> loUsers = new List<AdUser>();
       for (int cnt = 0; cnt < lcLines.Length; cnt++)
       {
         string lcLine = lcLines[cnt].Trim();
@@ -358,10 +358,10 @@ namespace dalvaFen
         {
           string lcCode = ilStandardLIB.StrUpToToken(ref lcLine, ";");
 
-          dd.Add(new AdUser() { Code = lcCode, Name = lcLine, Domain = Environment.UserDomainName });
+          loUsers.Add(new AdUser() { Code = lcCode, Name = lcLine, Domain = Environment.UserDomainName });
         }
       }
-      return dd;
+      return loUsers;
     }
 
     // ----------------------------------------------- GetUsers ------------------------
